@@ -533,7 +533,16 @@ namespace PelvaRix
         /// </summary>
         private static bool CheckService(string ServiceName)
         {
-            ServiceController[] services = ServiceController.GetServices();
+            ServiceController[] services;
+            try
+            {
+                services = ServiceController.GetServices();
+            }
+            catch (NotImplementedException)
+            {
+                // No Windows service manager here (Mono): no such service.
+                return false;
+            }
             bool found = false;
             foreach (ServiceController service in services)
             {

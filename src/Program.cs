@@ -52,14 +52,14 @@ namespace PelvaRix
         {
             WithoutFOrm SD = new WithoutFOrm();
             ProgressBar proba = new ProgressBar();
-            SD.synchroData(false, null);
+            SD.synchroData(false, null).Wait();
         }
 
         private static void ImportSilently()
         {
             WithoutFOrm SD = new WithoutFOrm();
             ProgressBar proba = new ProgressBar();
-            SD.GenerateExport(false);
+            SD.GenerateExport(false).Wait();
         }
     }
     partial class UpdatePelvaRix : ServiceBase
