@@ -8,6 +8,7 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Net;
 using System.Diagnostics;
 using System.IO;
@@ -52,14 +53,14 @@ namespace PelvaRix
         {
             WithoutFOrm SD = new WithoutFOrm();
             ProgressBar proba = new ProgressBar();
-            SD.synchroData(false, null).Wait();
+            Task.Run(() => SD.synchroData(false, null)).Wait();
         }
 
         private static void ImportSilently()
         {
             WithoutFOrm SD = new WithoutFOrm();
             ProgressBar proba = new ProgressBar();
-            SD.GenerateExport(false).Wait();
+            Task.Run(() => SD.GenerateExport(false)).Wait();
         }
     }
     partial class UpdatePelvaRix : ServiceBase

@@ -493,14 +493,14 @@ namespace PelvaRix
                 {
                     
                     annee_debut = sqlData.GetString(0);
-                    sqlData.GetString(1);
+                    string annee_fin = sqlData.GetString(1);
                     
                     if (annee_debut != "" && databasename != "" )
                     {
                         dynamic objcop = new JObject();
                         objcop.namebase = databasename;
                         objcop.datedebut = annee_debut;
-                        objcop.datefin = annee_debut;
+                        objcop.datefin = annee_fin;
                         
                         list_holyday.Add(objcop);
                     }

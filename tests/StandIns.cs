@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +24,7 @@ namespace PelvaRix.Tests
         public const string Password = "secret";
         public const string Api = "http://127.0.0.1:18080/";
         public const string Key = "cle-de-test";
+        public const string NewerApi = "http://127.0.0.1:18082/";
 
         public static readonly string Root = FindRoot();
         public readonly string Received = Path.Combine(Path.GetTempPath(), "pelvarix-api-" + Guid.NewGuid().ToString("N"));
@@ -32,6 +34,20 @@ namespace PelvaRix.Tests
         {
             started.Add(Start("stubs/sqlserver/server.py", 14330, Login, Password));
             started.Add(Start("stubs/api/server.py", 18080, Key, "1.0.0.0", Received));
+            started.Add(Start("stubs/api/server.py", 18082, Key, "9.0.0.0", Received));
+        }
+
+        /// <summary>What the API stand-in received on that path, and forgets it.</summary>
+        public JToken Take(string path)
+        {
+            var file = Path.Combine(Received, path + ".json");
+            if (!File.Exists(file))
+            {
+                return null;
+            }
+            var json = JToken.Parse(File.ReadAllText(file));
+            File.Delete(file);
+            return json;
         }
 
         private static string FindRoot()
@@ -51,12 +67,19 @@ namespace PelvaRix.Tests
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             });
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             for (int i = 0; i < 100; i++)
             {
                 try
                 {
                     new TcpClient("127.0.0.1", port).Close();
+                    if (process.HasExited)
+                    {
+                        throw new InvalidOperationException(script + ": port " + port + " is taken");
+                    }
                     return process;
                 }
                 catch (SocketException)

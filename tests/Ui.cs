@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
 
 namespace PelvaRix.Tests
 {
@@ -20,7 +22,7 @@ namespace PelvaRix.Tests
         /// Runs the action, then pumps messages until the texts shown so far satisfy until (or 60 s
         /// pass). Each message box is read and closed as it shows; its texts are returned.
         /// </summary>
-        public static List<string> Run(Action action, Func<List<string>, bool> until = null)
+        public static List<string> Run(Action action, Func<List<string>, bool> until = null, string folder = null)
         {
             var shown = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -33,6 +35,12 @@ namespace PelvaRix.Tests
                     {
                         shown.Add((string)text.GetValue(box));
                         box.Close();
+                    }
+                    // A folder chooser answers with the folder given.
+                    if (box.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box) is FolderBrowserDialog chooser)
+                    {
+                        chooser.SelectedPath = folder;
+                        box.DialogResult = DialogResult.OK;
                     }
                 }
             };
@@ -48,9 +56,9 @@ namespace PelvaRix.Tests
             return shown;
         }
 
-        public static List<string> Click(Form form, string button, Func<List<string>, bool> until = null)
+        public static List<string> Click(Form form, string button, Func<List<string>, bool> until = null, string folder = null)
         {
-            return Run(() => Field<Button>(form, button).PerformClick(), until);
+            return Run(() => Field<Button>(form, button).PerformClick(), until, folder);
         }
 
         /// <summary>The window, shown in the current working folder.</summary>
@@ -92,6 +100,35 @@ namespace PelvaRix.Tests
         }
 
         public string Read(string file) => File.ReadAllText(System.IO.Path.Combine(Data, file));
+
+        /// <summary>Settings for the SQL Server and API stand-ins, with the bases chosen.</summary>
+        public WorkFolder WithStandIns(string key, params string[] bases)
+        {
+            Write("databdd.xml", "serverbdd", StandIns.Sql, "loginbdd", StandIns.Login, "passwordbdd", StandIns.Password);
+            Write("dataapi.xml", "urlapi", StandIns.Api, "keyapi", key);
+            return Write("datalistbdd.xml", bases.SelectMany(b => new[] { "base", b }).ToArray());
+        }
+
+        /// <summary>Runs PelvaRix.exe with the argument in this folder, as README starts it, and waits for its end.</summary>
+        public void Start(string argument)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + typeof(FormPrincipal).Assembly.Location + "\" " + argument)
+            {
+                UseShellExecute = false,
+                WorkingDirectory = Path,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var process = Process.Start(start))
+            {
+                var exited = process.WaitForExit(120000);
+                if (!exited)
+                {
+                    process.Kill();
+                }
+                Assert.True(exited && process.ExitCode == 0, process.StandardError.ReadToEnd());
+            }
+        }
 
         public void Dispose()
         {
