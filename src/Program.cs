@@ -94,7 +94,7 @@ namespace PelvaRix
                 string url = "";
                 string lastname = "";
                 string UpdateurVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString() ;
-                  XmlTextReader reader = new XmlTextReader("https://updates.example/update.xml");
+                  XmlTextReader reader = new XmlTextReader(Settings.Default.UpdateUrl);
                 reader.DtdProcessing = DtdProcessing.Ignore;
 
 
@@ -233,6 +233,15 @@ namespace PelvaRix.Properties
         public static Settings Default {
             get {
                 return defaultInstance;
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/update.xml")]
+        public string UpdateUrl {
+            get {
+                return ((string)(this["UpdateUrl"]));
             }
         }
     }

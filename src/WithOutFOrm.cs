@@ -1398,7 +1398,7 @@ namespace PelvaRix
                 string dlLocation="";
                 string FirstNode = "";
                 string appVersion = Application.ProductVersion;
-                XmlTextReader xmlReader = new XmlTextReader("https://updates.example/update.xml");
+                XmlTextReader xmlReader = new XmlTextReader(Properties.Settings.Default.UpdateUrl);
                 while (xmlReader.Read())
                 {
                     switch (xmlReader.NodeType)
