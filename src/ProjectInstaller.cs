@@ -18,7 +18,6 @@ namespace PelvaRix
             Installers.Add(new ServiceInstaller
             {
                 ServiceName = "UpdateinterfacePelvaRix",
-                DisplayName = "UpdateinterfacePelvaRix",
                 StartType = ServiceStartMode.Automatic,
             });
         }
