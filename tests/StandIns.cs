@@ -99,6 +99,10 @@ namespace PelvaRix.Tests
                     process.Kill();
                 }
             }
+            if (Directory.Exists(Received))
+            {
+                Directory.Delete(Received, true);
+            }
         }
     }
 }

@@ -78,11 +78,7 @@ namespace PelvaRix.Tests
 
         public WorkFolder(bool withData = true)
         {
-            Directory.CreateDirectory(Data);
-            if (!withData)
-            {
-                Directory.Delete(Data);
-            }
+            Directory.CreateDirectory(withData ? Data : Path);
             Environment.CurrentDirectory = Path;
         }
 

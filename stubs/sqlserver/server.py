@@ -155,40 +155,13 @@ def result_set(description, rows):
 
 
 def read_value(data, pos):
-    """One RPC parameter's TYPE_INFO and value, for the types SqlClient sends for text and numbers."""
-    kind = data[pos]
-    pos += 1
-    if kind in (0xE7, 0xA7, 0xEF, 0xAF):
-        size = struct.unpack_from("<H", data, pos)[0]
-        pos += 7
-        if size == 0xFFFF:  # (MAX): chunks until a zero length
-            pos, raw = pos + 8, b""
-            while True:
-                chunk = struct.unpack_from("<I", data, pos)[0]
-                pos += 4
-                if chunk == 0:
-                    break
-                raw, pos = raw + data[pos:pos + chunk], pos + chunk
-        else:
-            length = struct.unpack_from("<H", data, pos)[0]
-            pos += 2
-            if length == 0xFFFF:
-                return None, pos
-            raw, pos = data[pos:pos + length], pos + length
-        return raw.decode("utf-16-le" if kind in (0xE7, 0xEF) else "latin-1"), pos
-    if kind in (0x63, 0x23):
-        pos += 9
-        length = struct.unpack_from("<I", data, pos)[0]
-        raw = data[pos + 4:pos + 4 + length]
-        return raw.decode("utf-16-le" if kind == 0x63 else "latin-1"), pos + 4 + length
-    if kind in (0x26, 0x6D):
-        length = data[pos + 1]
-        raw, pos = data[pos + 2:pos + 2 + length], pos + 2 + length
-        if not raw:
-            return None, pos
-        return (int.from_bytes(raw, "little", signed=True) if kind == 0x26
-                else struct.unpack("<d" if length == 8 else "<f", raw)[0]), pos
-    raise ValueError("parameter type 0x%02x" % kind)
+    """One RPC parameter's TYPE_INFO and value: SqlClient sends sp_executesql's text as NVARCHAR."""
+    if data[pos] != 0xE7:
+        raise ValueError("parameter type 0x%02x" % data[pos])
+    length = struct.unpack_from("<H", data, pos + 8)[0]
+    if length == 0xFFFF:
+        return None, pos + 10
+    return data[pos + 10:pos + 10 + length].decode("utf-16-le"), pos + 10 + length
 
 
 class Session(socketserver.BaseRequestHandler):
@@ -237,8 +210,6 @@ class Session(socketserver.BaseRequestHandler):
                 self.send(self.execute(payload[skip:].decode("utf-16-le"), {}))
             elif kind == 0x03:
                 self.send(self.rpc(payload))
-            elif kind == 0x06:
-                self.send(done(status=0x20))
 
     def prelogin(self):
         options = [(0, bytes([16, 0, 0, 0, 0, 0])), (1, b"\x02"), (2, b"\x00"), (3, b""), (4, b"\x00")]
@@ -297,8 +268,6 @@ class Session(socketserver.BaseRequestHandler):
             except sqlite3.Error as e:
                 print("stand-in SQL error: %s\n%s" % (e, tsql(sql)), file=sys.stderr, flush=True)
                 return error(102, 16, str(e))
-        if cursor.description is None:
-            return done(0x10, 0xC3, max(cursor.rowcount, 0))
         return result_set(cursor.description, rows) + done(0x10, 0xC1, len(rows))
 
 
