@@ -207,7 +207,7 @@ namespace PelvaRix
             catch (Exception)
             {
               
-                MessageBox.Show("Erreur d'URL ou d'identification ");
+                errorstring += "Erreur d'URL ou d'identification ";
             }
             
             foreach (string Base in ListBase)
@@ -215,6 +215,10 @@ namespace PelvaRix
                 databasename = Base;
                 
                 var connectionsql=connexionserversql(SQLServerBDD,databasename,SQLLoginBDD,SQLPasswordBDD,isForm);
+                if (connectionsql.State != System.Data.ConnectionState.Open)
+                {
+                    return;
+                }
                 var command =
                     new SqlCommand(
                         "select ISNULL(Rue1,'') ,ISNULL(Rue2,'') ,ISNULL(FormeJuridique,''),ISNULL(RaisonSocial,''),ISNULL(CodePostal,'') ,ISNULL(Commune,'') ,ISNULL(Telephone1,'') from T_PSC",
@@ -564,9 +568,9 @@ namespace PelvaRix
                      codecategorie = sqlData.GetString(9);
                      codeservice = sqlData.GetString(10);
                      codeetab = sqlData.GetString(11);
-                     numsecu = sqlData.GetString(12);
-                     date_naissance = sqlData.GetString(13);
-                     situation_famille = sqlData.GetString(14);
+                     numsecu = sqlData.GetValue(12).ToString();
+                     date_naissance = sqlData.GetValue(13).ToString();
+                     situation_famille = sqlData.GetValue(14).ToString();
                      nom = sqlData.GetString(15);
                      nomjeunefille = sqlData.GetString(16);
                      prenom = sqlData.GetString(17);
@@ -688,7 +692,7 @@ namespace PelvaRix
                      if (categoriecomteur == "CONSTANTES")
                      {
                          commandsqlcompteur =
-                             "SELECT  CASE WHEN AdresseMelProfessionnelle <> '' THEN AdresseMelProfessionnelle   ELSE [dbo].[T_SAL].EMail END,CAST(CAST(SUM(ISNULL(ValeurCumul,0)) as float) AS NVARCHAR(200)) FROM T_HCUM inner JOIN T_CST ON T_CST.CodeOperande1 = T_HCUM.Entite  inner join t_sal on t_sal.SA_CompteurNumero=T_HCUM.NumSalarie WHERE T_CST.TypeConstante = '6'  AND DateHist<= CAST(CAST(DATEPART(YEAR,getdate()) AS NVArchar(20))+'-12-12'  AS datetime) AND   DateHist>= CAST(CAST(DATEPART(YEAR,getdate()) AS NVArchar(20))+'-01-01'  AS datetime)AND  (AdresseMelProfessionnelle<>'' OR EMail<>'') AND CodeConstante=@coderubrique group by AdresseMelProfessionnelle,EMail order by  AdresseMelProfessionnelle,EMail";
+                             "SELECT  CASE WHEN AdresseMelProfessionnelle <> '' THEN AdresseMelProfessionnelle   ELSE [dbo].[T_SAL].EMail END,CAST(CAST(SUM(ISNULL(ValeurCumul,0)) as float) AS NVARCHAR(200)) FROM T_HCUM inner JOIN T_CST ON T_CST.CodeOperande1 = T_HCUM.Entite  inner join t_sal on t_sal.SA_CompteurNumero=T_HCUM.NumSalarie WHERE T_CST.TypeConstante = '6'  AND DateHist<= CAST(CAST(DATEPART(YEAR,getdate()) AS NVArchar(20))+'-12-31'  AS datetime) AND   DateHist>= CAST(CAST(DATEPART(YEAR,getdate()) AS NVArchar(20))+'-01-01'  AS datetime)AND  (AdresseMelProfessionnelle<>'' OR EMail<>'') AND CodeConstante=@coderubrique group by AdresseMelProfessionnelle,EMail order by  AdresseMelProfessionnelle,EMail";
                      }
 
                      if (categoriecomteur == "RUBRIQUES")
@@ -700,7 +704,7 @@ namespace PelvaRix
                      if (categoriecomteur == "CONSTANTES_LAST")
                      {
                          commandsqlcompteur =
-                             "SELECT  CASE WHEN AdresseMelProfessionnelle <> '' THEN AdresseMelProfessionnelle   ELSE [dbo].[T_SAL].EMail END,CAST(CAST(ISNULL(ValeurCumul,0) as float) AS NVARCHAR(200)) FROM T_HCUM inner JOIN T_CST ON T_CST.CodeOperande1 = T_HCUM.Entite  inner join t_sal on t_sal.SA_CompteurNumero=T_HCUM.NumSalarie WHERE T_CST.TypeConstante = '6'AND  DateHist>= DATEADD(month,-1,getdate()) AND DateHist<=EOMONTH (DATEADD(month,-1,getdate())) AND  (AdresseMelProfessionnelle<>'' OR EMail<>'') AND CodeConstante=@coderubrique  order by DateHist desc";
+                             "SELECT  CASE WHEN AdresseMelProfessionnelle <> '' THEN AdresseMelProfessionnelle   ELSE [dbo].[T_SAL].EMail END,CAST(CAST(ISNULL(ValeurCumul,0) as float) AS NVARCHAR(200)) FROM T_HCUM inner JOIN T_CST ON T_CST.CodeOperande1 = T_HCUM.Entite  inner join t_sal on t_sal.SA_CompteurNumero=T_HCUM.NumSalarie WHERE T_CST.TypeConstante = '6'AND  DateHist> EOMONTH (DATEADD(month,-2,getdate())) AND DateHist<=EOMONTH (DATEADD(month,-1,getdate())) AND  (AdresseMelProfessionnelle<>'' OR EMail<>'') AND CodeConstante=@coderubrique  order by DateHist desc";
                      }
 
                      if (commandsqlcompteur != "")

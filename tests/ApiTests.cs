@@ -66,11 +66,16 @@ namespace PelvaRix.Tests
             var period = standIns.Take("holysynchro").First();
             Assert.Equal(DateTime.Now.Year + "-01-01", (string)period["datedebut"]);
             Assert.Equal(DateTime.Now.Year + "-12-31", (string)period["datefin"]);
-            Assert.Equal(new[] { "alice.martin@nord.test", "bruno.petit@perso.test", "emma.blanc@sud.test" },
-                standIns.Take("usersynchro").Select(u => (string)u["email"]));
+            // Félix has no social security or family row yet.
+            var users = standIns.Take("usersynchro");
+            Assert.Equal(new[] { "alice.martin@nord.test", "bruno.petit@perso.test", "felix.noel@nord.test", "emma.blanc@sud.test" },
+                users.Select(u => (string)u["email"]));
+            Assert.Equal("", (string)users[2]["numsecu"]);
             Assert.Equal(new[] { "CP", "MAL", "CP" }, standIns.Take("eventsynchro").Select(e => (string)e["code"]));
             var counters = standIns.Take("compteursynchro");
             Assert.Contains(counters, c => (string)c["idcomtpeur"] == "11" && (string)c["email"] == "alice.martin@nord.test" && (string)c["valeur"] == "4.75");
+            // The last month's value, dated on its first day.
+            Assert.Contains(counters, c => (string)c["idcomtpeur"] == "12" && (string)c["email"] == "bruno.petit@perso.test" && (string)c["valeur"] == "4.5");
             Assert.Contains(counters, c => (string)c["idcomtpeur"] == "13" && (string)c["email"] == "alice.martin@nord.test" && (string)c["valeur"] == "151.5");
             // Only the last log by name; each error line after the "fichier" line before it.
             Assert.Equal(new[] { log, "Lecture du fichier absences.txt", "Ligne 3 : matricule inconnu", "Lecture du fichier absences.txt", "Ligne 7 : date invalide" },
@@ -83,9 +88,14 @@ namespace PelvaRix.Tests
             using (var folder = new WorkFolder().WithStandIns(StandIns.Key, "PAIE_SUD"))
             {
                 folder.Start("/silent");
+                Assert.Equal(new[] { "emma.blanc@sud.test" }, standIns.Take("usersynchro").Select(u => (string)u["email"]));
+                Assert.Null(standIns.Take("erreurlog"));
+
+                // A database it can't open stops the synchronisation, which sends nothing.
+                folder.Write("databdd.xml", "serverbdd", StandIns.Sql, "loginbdd", StandIns.Login, "passwordbdd", "mauvais");
+                folder.Start("/silent");
             }
-            Assert.Equal(new[] { "emma.blanc@sud.test" }, standIns.Take("usersynchro").Select(u => (string)u["email"]));
-            Assert.Null(standIns.Take("erreurlog"));
+            Assert.Null(standIns.Take("usersynchro"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 -- schema: _paie_schema.sql
 -- PAIE_NORD: Alice (pro e-mail, CDI) and Bruno (personal e-mail, CDD still running) are synchronised;
--- Claire's contract has ended and Denis has no e-mail, so the users query leaves both out.
+-- Claire's contract has ended and Denis has no e-mail, so the users query leaves both out. Félix,
+-- just hired, has no social security or family row yet.
 INSERT INTO T_PSC VALUES ('12 rue des Lilas', 'Bâtiment B', 'SAS', 'Nord Industrie', '59000', 'Lille', '0320000000');
 INSERT INTO T_CATEGORIE VALUES ('CAD ', 'Cadre'), ('EMP', 'Employé');
 INSERT INTO T_NATUREDECONTRAT VALUES ('CDI', 'Contrat à durée indéterminée'), ('CDD', 'Contrat à durée déterminée');
@@ -18,9 +19,10 @@ INSERT INTO T_SAL VALUES
    NULL, '543A', NULL, 'COMPTA', NULL, 1, NULL, NULL, NULL, NULL),
   (3, 'M003', 'claire.roux@nord.test', '', 2, 'ROUX', NULL, 'Claire', '', '', '59800', 'Lille',
    '', '543A', '', 'COMPTA', '', 1, 3, 0, 1, 1),
-  (4, 'M004', '', '', 1, 'DUBOIS', NULL, 'Denis', '', '', '59800', 'Lille', '', '543A', '', 'COMPTA', '', 1, 3, 0, 1, 1);
+  (4, 'M004', '', '', 1, 'DUBOIS', NULL, 'Denis', '', '', '59800', 'Lille', '', '543A', '', 'COMPTA', '', 1, 3, 0, 1, 1),
+  (5, 'M005', 'felix.noel@nord.test', '', 1, 'NOEL', NULL, 'Félix', '', '', '59000', 'Lille', '', '543A', '', 'COMPTA', '', 1, 0, 0, 0, 0);
 INSERT INTO T_HST_CONTRAT VALUES (1, 'CDI', '2019-03-01', NULL), (2, 'CDD', date('now', '-3 months'), date('now', '+6 months')),
-  (3, 'CDI', '2015-01-05', date('now', '-2 months')), (4, 'CDI', '2020-09-01', NULL);
+  (3, 'CDI', '2015-01-05', date('now', '-2 months')), (4, 'CDI', '2020-09-01', NULL), (5, 'CDI', date('now', '-7 days'), NULL);
 INSERT INTO T_ENF VALUES (1, 'Léa'), (1, 'Hugo');
 INSERT INTO T_INFOBANQUE VALUES (1, 1, 'FR7630006000011234567890189', NULL, NULL, NULL, 'Compte courant'),
   (2, 1, NULL, '30002', '00550', '0000157841Z', 'Compte joint');
@@ -33,6 +35,6 @@ INSERT INTO T_GHR VALUES ('CP', 'Congés payés', 'CP', '', 0.25, 1, 0), ('MAL',
 INSERT INTO T_CST VALUES ('CPACQ', 'CUM_CP', '6'), ('HSUPM', 'CUM_HS', '6'), ('COPRIANN', 'CUM_CPP', '6');
 INSERT INTO T_HCUM VALUES (1, 'CUM_CP', date('now', 'start of year'), 2.5), (1, 'CUM_CP', date('now', 'start of year', '+1 month'), 2.25),
   (2, 'CUM_CP', date('now', 'start of year'), 2.08), (1, 'CUM_HS', date('now', 'start of month', '-1 day'), 7.5),
-  (2, 'CUM_CPP', '2024-05-31', 12.5);
+  (2, 'CUM_CPP', '2024-05-31', 12.5), (2, 'CUM_HS', date('now', 'start of month', '-1 month'), 4.5);
 INSERT INTO T_RUB VALUES ('R4100', 'Heures travaillées');
 INSERT INTO T_HBNS VALUES (1, 'R4100', date('now', '-2 months'), 140), (1, 'R4100', date('now', '-1 months'), 151.5);
