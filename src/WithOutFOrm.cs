@@ -1300,7 +1300,7 @@ namespace PelvaRix
                             if (!finfo.Directory.Exists)
                                 System.IO.Directory.CreateDirectory(finfo.DirectoryName);
                             var file = System.IO.File.CreateText(path + numfolder + "_avgo_include_absences.txt");
-                            var filestream = new System.IO.StreamWriter(file.BaseStream);
+                            using var filestream = new System.IO.StreamWriter(file.BaseStream);
                             foreach (var objitem in  valuejson.EnumerateObject())
                             {
                                 var valueinobjvjon = objitem.Value;
@@ -1356,7 +1356,7 @@ namespace PelvaRix
                             if (!finfo.Directory.Exists)
                                 System.IO.Directory.CreateDirectory(finfo.DirectoryName);
                             var file = System.IO.File.CreateText(path + numfolder + "_avgo_include_rateaccidentillness.txt");
-                            var filestream = new System.IO.StreamWriter(file.BaseStream);
+                            using var filestream = new System.IO.StreamWriter(file.BaseStream);
                             foreach (var objitem in  valuejson.EnumerateObject())
                             {
                                 var valueinobjvjon = objitem.Value;
