@@ -94,7 +94,7 @@ namespace PelvaRix
                 string url = "";
                 string lastname = "";
                 string UpdateurVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString() ;
-                  XmlTextReader reader = new XmlTextReader(Settings.Default.UpdateUrl);
+                  using XmlTextReader reader = new XmlTextReader(Settings.Default.UpdateUrl);
                 reader.DtdProcessing = DtdProcessing.Ignore;
 
 
@@ -172,16 +172,18 @@ namespace PelvaRix
                             catch (Exception)
                             {
                                 _writeToApplicationEventLog("Erreur de dézip. ", 200, EventLogEntryType.Information);
+                                return;
                             }
                         }
                     }
                     else
                     {
                         _writeToApplicationEventLog("Problème lors du téléchargement du fichier", 200, EventLogEntryType.Information);
+                        return;
                     }
 
                     // lance la mise à jour
-                    Process process = new Process();
+                    using Process process = new Process();
                     ProcessStartInfo info = new ProcessStartInfo();
                     _writeToApplicationEventLog("URI du fichier: " + exePath + "\\" + exeFile, 200, EventLogEntryType.Information);
                     info.Arguments = "/i \"" + exePath + "\\" + exeFile + "\" /qn";
@@ -205,7 +207,7 @@ namespace PelvaRix
         {
             //permet d'écrire dans le log du service , gestion des erreurs.
             // les messages peuvent être lus dans l'observateur d'événements dans le dossier "journaux des applications et service"
-            EventLog eventLog = new EventLog();
+            using EventLog eventLog = new EventLog();
             if (!EventLog.SourceExists("UpdateinterfacePelvaRix"))
             {
                 EventLog.CreateEventSource(

@@ -1402,7 +1402,7 @@ namespace PelvaRix
                 string dlLocation="";
                 string FirstNode = "";
                 string appVersion = Application.ProductVersion;
-                XmlTextReader xmlReader = new XmlTextReader(Properties.Settings.Default.UpdateUrl);
+                using XmlTextReader xmlReader = new XmlTextReader(Properties.Settings.Default.UpdateUrl);
                 while (xmlReader.Read())
                 {
                     switch (xmlReader.NodeType)
@@ -1484,6 +1484,7 @@ namespace PelvaRix
                                 {
                                     MessageBox.Show("Erreur durant le dezippage.");
                                 }
+                                return;
                             }
                         }
                     }
@@ -1493,11 +1494,12 @@ namespace PelvaRix
                         {
                             MessageBox.Show("Problème lors du téléchargement du fichier, vérifier l'accibilité  a internet.");
                         }
+                        return;
                     }
 
                     
 
-                    Process process = (new Process());
+                    using Process process = (new Process());
     
                     ProcessStartInfo startInfo = (new ProcessStartInfo());
                     startInfo.Arguments = "/i  \"" + docPath + "\\" + pathfile + "\"";
