@@ -204,7 +204,7 @@ namespace PelvaRix
             {
                 return;
             }
-            SqlConnection sqlConnection = ConnecteSQL(server, login, password, "master", "Exec");
+            using SqlConnection sqlConnection = ConnecteSQL(server, login, password, "master", "Exec");
             if (sqlConnection != null)
             {
                 ListeBaseSage.Items.Clear();
@@ -313,27 +313,26 @@ namespace PelvaRix
         {
             // The relative path "test/" is resolved against BaseAddress, so the saved URL needs a
             // trailing slash to keep its last path segment.
-            HttpResponseMessage response = await client.GetAsync("test/");
+            using HttpResponseMessage response = await client.GetAsync("test/");
             return (int)response.StatusCode;
         }
 
         /// <summary>
         /// Builds a client from the current text fields rather than the saved file, so unsaved
-        /// edits can be tested. An invalid URL throws from the Uri constructor before the try
-        /// block.
+        /// edits can be tested. An invalid URL shows the URL error message.
         /// </summary>
         private async Task TestApi()
         {
-            HttpClient client = new HttpClient();
-            client.BaseAddress = new Uri(UrlApiField.Text);
-            client.DefaultRequestHeaders.Accept.Clear();
-            client.DefaultRequestHeaders.Add("key", ApiKeyField.Text);
-            // The service receives the key and the running product version as custom headers on
-            // every request; the version header is what lets it answer 301.
-            client.DefaultRequestHeaders.Add("version", Application.ProductVersion);
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            using HttpClient client = new HttpClient();
             try
             {
+                client.BaseAddress = new Uri(UrlApiField.Text);
+                client.DefaultRequestHeaders.Accept.Clear();
+                client.DefaultRequestHeaders.Add("key", ApiKeyField.Text);
+                // The service receives the key and the running product version as custom headers on
+                // every request; the version header is what lets it answer 301.
+                client.DefaultRequestHeaders.Add("version", Application.ProductVersion);
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 int statusCode = await GetTestApi(client);
                 string status = statusCode.ToString();
                 // The service signals a bad key with status 300 and an outdated client with 301,
