@@ -124,71 +124,71 @@ namespace PelvaRix
             {
                 // ReadString reads the text of the current element, so each value must be plain
                 // text without child elements.
-                XmlReader xmlReader = XmlReader.Create(fileBdd);
-                while (xmlReader.Read())
+                XmlReader xmlReaderBdd = XmlReader.Create(fileBdd);
+                while (xmlReaderBdd.Read())
                 {
-                    if (xmlReader.IsStartElement("serverbdd"))
+                    if (xmlReaderBdd.IsStartElement("serverbdd"))
                     {
-                        server = xmlReader.ReadString();
+                        server = xmlReaderBdd.ReadString();
                     }
-                    if (xmlReader.IsStartElement("loginbdd"))
+                    if (xmlReaderBdd.IsStartElement("loginbdd"))
                     {
-                        login = xmlReader.ReadString();
+                        login = xmlReaderBdd.ReadString();
                     }
-                    if (xmlReader.IsStartElement("passwordbdd"))
+                    if (xmlReaderBdd.IsStartElement("passwordbdd"))
                     {
-                        password = xmlReader.ReadString();
+                        password = xmlReaderBdd.ReadString();
                     }
                 }
-                xmlReader.Close();
+                xmlReaderBdd.Close();
             }
             string fileApi = "data/dataapi.xml";
             if (File.Exists(fileApi))
             {
-                XmlReader xmlReader2 = XmlReader.Create(fileApi);
-                while (xmlReader2.Read())
+                XmlReader xmlReaderApi = XmlReader.Create(fileApi);
+                while (xmlReaderApi.Read())
                 {
-                    if (xmlReader2.IsStartElement("urlapi"))
+                    if (xmlReaderApi.IsStartElement("urlapi"))
                     {
-                        urlApi = xmlReader2.ReadString();
+                        urlApi = xmlReaderApi.ReadString();
                     }
-                    if (xmlReader2.IsStartElement("keyapi"))
+                    if (xmlReaderApi.IsStartElement("keyapi"))
                     {
-                        keyApi = xmlReader2.ReadString();
+                        keyApi = xmlReaderApi.ReadString();
                     }
                 }
-                xmlReader2.Close();
+                xmlReaderApi.Close();
             }
             string fileImport = "data/dataimport.xml";
             if (File.Exists(fileImport))
             {
-                XmlReader xmlReader3 = XmlReader.Create(fileImport);
-                while (xmlReader3.Read())
+                XmlReader xmlReaderImport = XmlReader.Create(fileImport);
+                while (xmlReaderImport.Read())
                 {
-                    if (xmlReader3.IsStartElement("pathimport"))
+                    if (xmlReaderImport.IsStartElement("pathimport"))
                     {
-                        pathImport = xmlReader3.ReadString();
+                        pathImport = xmlReaderImport.ReadString();
                     }
-                    if (xmlReader3.IsStartElement("pathpaie"))
+                    if (xmlReaderImport.IsStartElement("pathpaie"))
                     {
-                        pathPaie = xmlReader3.ReadString();
+                        pathPaie = xmlReaderImport.ReadString();
                     }
                 }
-                xmlReader3.Close();
+                xmlReaderImport.Close();
             }
             string fileListBdd = "data/datalistbdd.xml";
             List<string> list = new List<string>();
             if (File.Exists(fileListBdd))
             {
-                XmlReader xmlReader4 = XmlReader.Create(fileListBdd);
-                while (xmlReader4.Read())
+                XmlReader xmlReaderListBdd = XmlReader.Create(fileListBdd);
+                while (xmlReaderListBdd.Read())
                 {
-                    if (xmlReader4.IsStartElement("base"))
+                    if (xmlReaderListBdd.IsStartElement("base"))
                     {
-                        list.Add(xmlReader4.ReadString());
+                        list.Add(xmlReaderListBdd.ReadString());
                     }
                 }
-                xmlReader4.Close();
+                xmlReaderListBdd.Close();
             }
             ServeurSQL.Text = server;
             LoginSQL.Text = login;
@@ -200,7 +200,7 @@ namespace PelvaRix
             // The database list is only queried when server, login and password are all non-empty;
             // with any of them missing the method returns after filling the text fields, and the
             // checked list keeps its previous items.
-            if (!(server != "") || !(login != "") || !(password != ""))
+            if (server == "" || login == "" || password == "")
             {
                 return;
             }
@@ -408,7 +408,6 @@ namespace PelvaRix
         private void startimport_Click(object sender, EventArgs e)
         {
             WithoutFOrm withoutFOrm = new WithoutFOrm();
-            new ProgressBar();
             withoutFOrm.GenerateExport(true);
         }
 
@@ -420,15 +419,15 @@ namespace PelvaRix
         {
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml("<item></item>");
-            XmlElement xmlElement = xmlDocument.CreateElement("serverbdd");
-            xmlElement.InnerText = serveurbdd;
-            xmlDocument.DocumentElement.AppendChild(xmlElement);
-            XmlElement xmlElement2 = xmlDocument.CreateElement("loginbdd");
-            xmlElement2.InnerText = loginbdd;
-            xmlDocument.DocumentElement.AppendChild(xmlElement2);
-            XmlElement xmlElement3 = xmlDocument.CreateElement("passwordbdd");
-            xmlElement3.InnerText = passwordbdd;
-            xmlDocument.DocumentElement.AppendChild(xmlElement3);
+            XmlElement serverElement = xmlDocument.CreateElement("serverbdd");
+            serverElement.InnerText = serveurbdd;
+            xmlDocument.DocumentElement.AppendChild(serverElement);
+            XmlElement loginElement = xmlDocument.CreateElement("loginbdd");
+            loginElement.InnerText = loginbdd;
+            xmlDocument.DocumentElement.AppendChild(loginElement);
+            XmlElement passwordElement = xmlDocument.CreateElement("passwordbdd");
+            passwordElement.InnerText = passwordbdd;
+            xmlDocument.DocumentElement.AppendChild(passwordElement);
             XmlWriterSettings settings = new XmlWriterSettings
             {
                 Indent = true
@@ -445,12 +444,12 @@ namespace PelvaRix
         {
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml("<item></item>");
-            XmlElement xmlElement = xmlDocument.CreateElement("urlapi");
-            xmlElement.InnerText = urlapi;
-            xmlDocument.DocumentElement.AppendChild(xmlElement);
-            XmlElement xmlElement2 = xmlDocument.CreateElement("keyapi");
-            xmlElement2.InnerText = keyapi;
-            xmlDocument.DocumentElement.AppendChild(xmlElement2);
+            XmlElement urlElement = xmlDocument.CreateElement("urlapi");
+            urlElement.InnerText = urlapi;
+            xmlDocument.DocumentElement.AppendChild(urlElement);
+            XmlElement keyElement = xmlDocument.CreateElement("keyapi");
+            keyElement.InnerText = keyapi;
+            xmlDocument.DocumentElement.AppendChild(keyElement);
             XmlWriterSettings settings = new XmlWriterSettings
             {
                 Indent = true
@@ -470,16 +469,16 @@ namespace PelvaRix
             {
                 pathimport = "";
             }
-            XmlElement xmlElement = xmlDocument.CreateElement("pathimport");
-            xmlElement.InnerText = pathimport;
-            xmlDocument.DocumentElement.AppendChild(xmlElement);
+            XmlElement importElement = xmlDocument.CreateElement("pathimport");
+            importElement.InnerText = pathimport;
+            xmlDocument.DocumentElement.AppendChild(importElement);
             if (pathpaie == "Parcourir")
             {
                 pathpaie = "";
             }
-            XmlElement xmlElement2 = xmlDocument.CreateElement("pathpaie");
-            xmlElement2.InnerText = pathpaie;
-            xmlDocument.DocumentElement.AppendChild(xmlElement2);
+            XmlElement paieElement = xmlDocument.CreateElement("pathpaie");
+            paieElement.InnerText = pathpaie;
+            xmlDocument.DocumentElement.AppendChild(paieElement);
             XmlWriterSettings settings = new XmlWriterSettings
             {
                 Indent = true
@@ -563,7 +562,7 @@ namespace PelvaRix
                 {
                     // "/u" asks the installer to uninstall the installers found in this
                     // executable's assembly.
-                    ManagedInstallerClass.InstallHelper(new string[2]
+                    ManagedInstallerClass.InstallHelper(new string[]
                     {
                         "/u",
                         Assembly.GetExecutingAssembly().Location
@@ -578,7 +577,7 @@ namespace PelvaRix
             }
             try
             {
-                ManagedInstallerClass.InstallHelper(new string[2]
+                ManagedInstallerClass.InstallHelper(new string[]
                 {
                     Assembly.GetExecutingAssembly().Location,
                     "/service"
