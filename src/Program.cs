@@ -92,7 +92,7 @@ namespace PelvaRix
             {
                 string version = "";
                 string url = "";
-                string lastname = "";
+                string elementName = "";
                 string UpdateurVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString() ;
                   using XmlTextReader reader = new XmlTextReader(Settings.Default.UpdateUrl);
                 reader.DtdProcessing = DtdProcessing.Ignore;
@@ -103,15 +103,15 @@ namespace PelvaRix
                     switch (reader.NodeType)
                     {
                         case XmlNodeType.Element:
-                            lastname = reader.Name;
+                            elementName = reader.Name;
                             break;
 
                         case XmlNodeType.Text:
-                            if (lastname == "Version")
+                            if (elementName == "Version")
                             {
                                 version = reader.Value;
                             }
-                            if (lastname == "BaseUri")
+                            if (elementName == "BaseUri")
                             {
                                 url = reader.Value;
                             }

@@ -11,7 +11,6 @@ using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -172,7 +171,7 @@ namespace PelvaRix
             try
             {
                 var results =await GetCompteurApi(client);
-                if (results.ToString() != "")
+                if (results != "")
                 {
                     foreach (var item in JArray.Parse(results))
                     {
@@ -180,17 +179,17 @@ namespace PelvaRix
                         dynamic objcop = new JObject();
                         foreach (var prop in compteurglobal)
                         {
-                            if (prop.Key.ToString() == "id")
+                            if (prop.Key == "id")
                             {
                                 objcop.id = prop.Value.ToString();
                             }
 
-                            if (prop.Key.ToString() == "code")
+                            if (prop.Key == "code")
                             {
                                 objcop.code = prop.Value.ToString();
                             }
 
-                            if (prop.Key.ToString() == "type")
+                            if (prop.Key == "type")
                             {
                                 objcop.type = prop.Value.ToString();
                             }
@@ -259,7 +258,7 @@ namespace PelvaRix
 
 
                 string code = "";
-                string Type = "";
+                string intitule = "";
 
                 
                 connectionsql=connexionserversql(SQLServerBDD,databasename,SQLLoginBDD,SQLPasswordBDD,isForm);
@@ -272,12 +271,12 @@ namespace PelvaRix
                 while (sqlData.Read()) {
 
                     code = sqlData.GetString(0);
-                    Type = sqlData.GetString(1);
+                    intitule = sqlData.GetString(1);
                  
                     dynamic objcop = new JObject();
                     objcop.namebase = databasename;
                     objcop.code = code;
-                    objcop.name = Type;
+                    objcop.name = intitule;
                     objcop.type = "categorie";
                     list_generique.Add(objcop);
           
@@ -287,7 +286,7 @@ namespace PelvaRix
                 
                 
                 code = "";
-                Type = "";
+                intitule = "";
 
                 
                 connectionsql=connexionserversql(SQLServerBDD,databasename,SQLLoginBDD,SQLPasswordBDD,isForm);
@@ -300,12 +299,12 @@ namespace PelvaRix
                 while (sqlData.Read()) {
                   
                     code = sqlData.GetString(0);
-                    Type = sqlData.GetString(1);
+                    intitule = sqlData.GetString(1);
                  
                     dynamic objcop = new JObject();
                     objcop.namebase = databasename;
                     objcop.code = code;
-                    objcop.name = Type;
+                    objcop.name = intitule;
                     objcop.type = "contrat";
                     list_generique.Add(objcop);
                 }
@@ -313,7 +312,7 @@ namespace PelvaRix
                 connectionsql.Close();
                 
                 code = "";
-                Type = "";
+                intitule = "";
 
                 
                 connectionsql=connexionserversql(SQLServerBDD,databasename,SQLLoginBDD,SQLPasswordBDD,isForm);
@@ -326,12 +325,12 @@ namespace PelvaRix
                 while (sqlData.Read()) {
                  
                     code = sqlData.GetString(0);
-                    Type = sqlData.GetString(1);
+                    intitule = sqlData.GetString(1);
                  
                     dynamic objcop = new JObject();
                     objcop.namebase = databasename;
                     objcop.code = code;
-                    objcop.name = Type;
+                    objcop.name = intitule;
                     objcop.type = "departement";
                     list_generique.Add(objcop);
                 }
@@ -339,7 +338,7 @@ namespace PelvaRix
                 connectionsql.Close();
                 
                 code = "";
-                Type = "";
+                intitule = "";
 
                 
                 connectionsql=connexionserversql(SQLServerBDD,databasename,SQLLoginBDD,SQLPasswordBDD,isForm);
@@ -354,14 +353,14 @@ namespace PelvaRix
                     while (sqlData.Read()) {
                         
                         code = sqlData.GetString(0);
-                        Type = sqlData.GetString(1);
+                        intitule = sqlData.GetString(1);
                         
                         if (code != "" && databasename != "")
                         {
                             dynamic objcop = new JObject();
                             objcop.namebase = databasename;
                             objcop.code = code;
-                            objcop.name = Type;
+                            objcop.name = intitule;
                             objcop.type = "fonction";
                             list_generique.Add(objcop);
                         }
@@ -373,7 +372,7 @@ namespace PelvaRix
                 connectionsql.Close();
                 
                 code = "";
-                Type = "";
+                intitule = "";
 
                 
                 connectionsql=connexionserversql(SQLServerBDD,databasename,SQLLoginBDD,SQLPasswordBDD,isForm);
@@ -386,13 +385,13 @@ namespace PelvaRix
                 while (sqlData.Read()) {
                     
                     code = sqlData.GetString(0);
-                    Type = sqlData.GetString(1);
+                    intitule = sqlData.GetString(1);
                     if (code != "" && databasename != "")
                     {
                         dynamic objcop = new JObject();
                         objcop.namebase = databasename;
                         objcop.code = code;
-                        objcop.name = Type;
+                        objcop.name = intitule;
                         objcop.type = "service";
                         list_generique.Add(objcop);
                     }
@@ -403,7 +402,7 @@ namespace PelvaRix
                 connectionsql.Close();
                 
                 code = "";
-                Type = "";
+                intitule = "";
 
                 
                 connectionsql=connexionserversql(SQLServerBDD,databasename,SQLLoginBDD,SQLPasswordBDD,isForm);
@@ -416,14 +415,14 @@ namespace PelvaRix
                 while (sqlData.Read()) {
                     
                     code = sqlData.GetString(0);
-                    Type = sqlData.GetString(1);
+                    intitule = sqlData.GetString(1);
                     
                     if (code != "" && databasename != "")
                     {
                         dynamic objcop = new JObject();
                         objcop.namebase = databasename;
                         objcop.code = code;
-                        objcop.name = Type;
+                        objcop.name = intitule;
                         objcop.type = "qualite";
                         list_generique.Add(objcop);
                     }
@@ -434,7 +433,7 @@ namespace PelvaRix
                 connectionsql.Close();
                 
                 code = "";
-                Type = "";
+                intitule = "";
                 rue1 = "";
                 rue2 = "";
                 codeposte = "";
@@ -456,7 +455,7 @@ namespace PelvaRix
                     
                     
                     code = sqlData.GetString(0);
-                    Type = sqlData.GetString(1);
+                    intitule = sqlData.GetString(1);
                     rue1=sqlData.GetString(2);
                     rue2=sqlData.GetString(3);
                     codeposte=sqlData.GetString(4);
@@ -469,7 +468,7 @@ namespace PelvaRix
                         dynamic objcop = new JObject();
                         objcop.namebase = databasename;
                         objcop.code = code;
-                        objcop.name = Type;
+                        objcop.name = intitule;
                         objcop.rue1 = rue1;
                         objcop.rue2 = rue2;
                         objcop.codepost = codeposte;
@@ -632,7 +631,7 @@ namespace PelvaRix
                  string namecourt = "";
                  string motif = "";
                  code = "";
-                 Type = "";
+                 intitule = "";
                  connectionsql = connexionserversql(SQLServerBDD, databasename, SQLLoginBDD, SQLPasswordBDD,
                      isForm);
                  command = new SqlCommand(
@@ -644,7 +643,7 @@ namespace PelvaRix
 
                  {
                      code = sqlData.GetString(1);
-                     Type = sqlData.GetString(2);
+                     intitule = sqlData.GetString(2);
                      nameconst = sqlData.GetString(0);
                      namecourt = sqlData.GetString(3);
                      motif = sqlData.GetString(4);
@@ -654,7 +653,7 @@ namespace PelvaRix
                          dynamic objcop = new JObject();
                          objcop.namebase = databasename;
                          objcop.code = code;
-                         objcop.name = Type;
+                         objcop.name = intitule;
                          objcop.soustype = "";
                          objcop.namecour = namecourt;
                          objcop.constsage = nameconst;
@@ -672,17 +671,17 @@ namespace PelvaRix
                      var code_rubrique = "";
                      foreach (var prop in compteurglobal)
                      {
-                         if (prop.Key.ToString() == "id")
+                         if (prop.Key == "id")
                          {
                              idcomtpeur = prop.Value.ToString();
                          }
 
-                         if (prop.Key.ToString() == "code")
+                         if (prop.Key == "code")
                          {
                              code_rubrique = prop.Value.ToString();
                          }
 
-                         if (prop.Key.ToString() == "type")
+                         if (prop.Key == "type")
                          {
                              categoriecomteur = prop.Value.ToString();
                          }
@@ -1127,7 +1126,7 @@ namespace PelvaRix
         private static async Task<String>  GetCompteurApi(HttpClient client)
         {
             var response = await client.GetAsync("compteurliste/").ConfigureAwait(false);
-            return response.Content.ReadAsStringAsync().Result.ToString();
+            return response.Content.ReadAsStringAsync().Result;
             
         }
         private static async Task<int>  PostCompteurdApi(HttpClient client,String listecompteur)
@@ -1145,12 +1144,12 @@ namespace PelvaRix
         private static async Task<String> PostExport(HttpClient client, String listsociete)
         {
             var response = await client.PutAsJsonAsync("exportabsence/", listsociete).ConfigureAwait(false);
-            return response.Content.ReadAsStringAsync().Result.ToString();
+            return response.Content.ReadAsStringAsync().Result;
         }
         private static async Task<String> PostExportMaladie(HttpClient client, String listsociete)
         {
             var response = await client.PutAsJsonAsync("exportmaladie/", listsociete).ConfigureAwait(false);
-            return response.Content.ReadAsStringAsync().Result.ToString();
+            return response.Content.ReadAsStringAsync().Result;
         }
         
         
@@ -1258,9 +1257,8 @@ namespace PelvaRix
                 var list_export = new List<JObject>();
                 foreach (string Base in ListBase)
                 {
-                    String databasenameSQL1 = Base;
                     dynamic objcop = new JObject();
-                    objcop.namebase = databasenameSQL1;
+                    objcop.namebase = Base;
                     list_export.Add(objcop);
                 }
 
@@ -1281,17 +1279,15 @@ namespace PelvaRix
                 try
                 {
                     var results =await PostExport(client, exportclient);
-                    if (results.ToString() != "")
+                    if (results != "")
                     {
-                        var myJsonString = results.ToString();
-                        var myJObject=JsonNode.Parse(myJsonString) as  System.Text.Json.Nodes.JsonObject;
-                        using var document = System.Text.Json.JsonDocument.Parse(myJsonString);
+                        using var document = System.Text.Json.JsonDocument.Parse(results);
 
                         var root = document.RootElement;
 
                         foreach (var item in root.EnumerateObject())
                         {
-                            string numfolder = item.Name.ToString();
+                            string numfolder = item.Name;
                             var valuejson = item.Value;
                             
                             string path = pathFilePlanninng + "\\" + numfolder + "\\";
@@ -1308,7 +1304,7 @@ namespace PelvaRix
                                 string leaveval = "";
                                 for (int i = 0; i < leavestr.Count(); i++)
                                 {
-                                    string stringleave = leavestr[i].ToString();
+                                    string stringleave = leavestr[i];
                                     stringleave = stringleave.Replace("\"", "");
                                     stringleave = stringleave.Replace("\\", "");
                                     leaveval += stringleave;
@@ -1337,17 +1333,15 @@ namespace PelvaRix
                 try
                 {
                     var resultsmaladie =await PostExportMaladie(client, exportclient);
-                    if (resultsmaladie.ToString() != "")
+                    if (resultsmaladie != "")
                     {
-                        var myJsonString = resultsmaladie.ToString();
-                        var myJObject=JsonNode.Parse(myJsonString) as  System.Text.Json.Nodes.JsonObject;
-                        using var document = System.Text.Json.JsonDocument.Parse(myJsonString);
+                        using var document = System.Text.Json.JsonDocument.Parse(resultsmaladie);
 
                         var root = document.RootElement;
 
                         foreach (var item in root.EnumerateObject())
                         {
-                            string numfolder = item.Name.ToString();
+                            string numfolder = item.Name;
                             var valuejson = item.Value;
 
                             string path = pathFilePlanninng + "\\" + numfolder + "\\";
@@ -1364,7 +1358,7 @@ namespace PelvaRix
                                 string leaveval = "";
                                 for (int i = 0; i < valeurarrray.Count(); i++)
                                 {
-                                    string stringleave = valeurarrray[i].ToString();
+                                    string stringleave = valeurarrray[i];
                                     stringleave = stringleave.Replace("\"", "");
                                     stringleave = stringleave.Replace("\\", "");
                                     leaveval += stringleave;
@@ -1400,7 +1394,7 @@ namespace PelvaRix
             {
                 string NewVersion = "";
                 string dlLocation="";
-                string FirstNode = "";
+                string elementName = "";
                 string appVersion = Application.ProductVersion;
                 using XmlTextReader xmlReader = new XmlTextReader(Properties.Settings.Default.UpdateUrl);
                 while (xmlReader.Read())
@@ -1408,16 +1402,16 @@ namespace PelvaRix
                     switch (xmlReader.NodeType)
                     {
                         case XmlNodeType.Element:
-                            FirstNode = xmlReader.Name;
+                            elementName = xmlReader.Name;
 
                             break;
                         case XmlNodeType.Text:
-                            if (FirstNode == "Version")
+                            if (elementName == "Version")
                             {
                                 NewVersion = xmlReader.Value;
                             }
 
-                            if (FirstNode == "BaseUri")
+                            if (elementName == "BaseUri")
                             {
                                 dlLocation = xmlReader.Value;
                             }
@@ -1499,9 +1493,9 @@ namespace PelvaRix
 
                     
 
-                    using Process process = (new Process());
+                    using Process process = new Process();
     
-                    ProcessStartInfo startInfo = (new ProcessStartInfo());
+                    ProcessStartInfo startInfo = new ProcessStartInfo();
                     startInfo.Arguments = "/i  \"" + docPath + "\\" + pathfile + "\"";
                     startInfo.FileName = "msiexec";
 
