@@ -52,14 +52,12 @@ namespace PelvaRix
         private static void WorkSilently()
         {
             WithoutFOrm SD = new WithoutFOrm();
-            ProgressBar proba = new ProgressBar();
             Task.Run(() => SD.synchroData(false, null)).Wait();
         }
 
         private static void ImportSilently()
         {
             WithoutFOrm SD = new WithoutFOrm();
-            ProgressBar proba = new ProgressBar();
             Task.Run(() => SD.GenerateExport(false)).Wait();
         }
     }
